@@ -2,6 +2,8 @@ using System;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(CyrillicFonts.CyrillicFontsMod), "Cyrillic Fonts", "1.0.0", "")]
+
 namespace CyrillicFonts;
 
 /// <summary>
