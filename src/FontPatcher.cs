@@ -11,7 +11,7 @@ namespace CyrillicFonts;
 /// </summary>
 internal static class FontPatcher
 {
-    /// <summary>Fonts that have already been patched (by instance ID).</summary>
+    /// <summary>Fonts that have already been patched, and the mod's own assets (by instance ID).</summary>
     private static readonly HashSet<nint> Patched = new();
     /// <summary>What was added where — so it can be redone when the settings change.</summary>
     private static readonly List<(TMP_FontAsset owner, TMP_FontAsset cyrillic)> Inserted = new();
@@ -140,6 +140,8 @@ internal static class FontPatcher
         // otherwise the fallback entries would point at destroyed objects.
         asset.hideFlags = HideFlags.DontUnloadUnusedAsset;
         Object.DontDestroyOnLoad(asset);
+        // the mod's own asset is never patched itself
+        Patched.Add(asset.Pointer);
         if (shader != null && asset.material != null) asset.material.shader = shader;
 
         Created[key] = asset;
