@@ -29,7 +29,7 @@ namespace UnityEngine
     }
 
     [Flags]
-    public enum HideFlags { None = 0, DontUnloadUnusedAsset = 32 }
+    public enum HideFlags { DontUnloadUnusedAsset = 32 }
 
     public static class Resources
     {

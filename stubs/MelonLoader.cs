@@ -79,15 +79,17 @@ namespace MelonLoader
         public string Identifier { get; } = identifier;
         public string DisplayName { get; } = displayName;
         private readonly List<(string id, Func<TomlValue> value)> _entries = new();
+        /// <summary>The category's table in the file when it was created, read once for all its entries.</summary>
+        private readonly TomlTable? _saved = MelonPreferences.Read() is var doc && doc.ContainsKey(identifier)
+            ? doc.GetSubTable(identifier) : null;
 
         /// <summary>The entry starts with the value the file holds, if it holds one, kept valid.</summary>
         public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string? display_name = null,
             string? description = null, ValueRange<T>? validator = null) where T : IComparable
         {
             var entry = new MelonPreferences_Entry<T>(this, default_value, validator != null ? validator.EnsureValid : null);
-            var doc = MelonPreferences.Read();
-            if (doc.ContainsKey(Identifier) && doc.GetSubTable(Identifier) is var table && table.ContainsKey(identifier))
-                try { entry.Value = TomletMain.To<T>(table.GetValue(identifier)); }
+            if (_saved != null && _saved.ContainsKey(identifier))
+                try { entry.Value = TomletMain.To<T>(_saved.GetValue(identifier)); }
                 catch (Exception ex) { Console.WriteLine($"[MelonLoader] {Identifier}.{identifier}: {ex.Message}"); }
             _entries.Add((identifier, () => TomletMain.ValueFrom(entry.Value!)));
             return entry;

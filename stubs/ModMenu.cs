@@ -1,7 +1,5 @@
 // Stand-in for the Mod Menu mod's API: pages of items that keep their label, getter, setter and
 // formatter, so that the host can show a page and change an item. Nothing is drawn.
-using System.Globalization;
-
 namespace SpellBrigade.ModMenu
 {
     public static class Menu
@@ -32,10 +30,9 @@ namespace SpellBrigade.ModMenu
         }
 
         public Page Number(string label, float min, float max, float step, Func<float> get, Action<float> set,
-            Func<float, string>? format, float defaultValue)
+            Func<float, string> format, float defaultValue)
         {
-            Items.Add(new Item(label, () => format != null ? format(get()) : get().ToString(CultureInfo.InvariantCulture),
-                v => set(Math.Clamp(v, min, max))));
+            Items.Add(new Item(label, () => format(get()), v => set(Math.Clamp(v, min, max))));
             return this;
         }
 
