@@ -70,13 +70,13 @@ internal static class FontPatcher
             // fails to load is not retried on later scans.
             Patched.Add(font.Pointer);
 
-            // Not every font has a fallback list: some come without fallbackFontAssetTable at all, so one is
-            // created for them — an exception here would stop the scanning in OnUpdate for good.
             var face = FontFiles.Pick(role, weight, italic);
             if (face == null) continue;
             var cyrillic = Create(face, font);
             if (cyrillic == null) continue;
 
+            // Not every font has a fallback list: some come without fallbackFontAssetTable at all, so one is
+            // created for them — an exception here would stop the scanning in OnUpdate for good.
             var list = font.fallbackFontAssetTable;
             if (list == null) { list = new Il2CppSystem.Collections.Generic.List<TMP_FontAsset>(); font.fallbackFontAssetTable = list; }
             // Index 0 so the Cyrillic font is tried before any fallback the game already had.
@@ -154,8 +154,8 @@ internal static class FontPatcher
     /// 0.5 and 2.
     /// </summary>
     private static TMP_FontAsset WithScale(TMP_FontAsset cyrillic, TMP_FontAsset original, FontFiles.Role role)
-{
-    try {
+    {
+        try {
             var src = original.faceInfo;
             var dst = cyrillic.faceInfo;
 
