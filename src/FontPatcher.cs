@@ -119,7 +119,7 @@ internal static class FontPatcher
     /// Creates the Cyrillic font asset from its file, once per file and shader, and gives it the game's shader,
     /// so its outline/glow/shadow look matches the original.
     /// </summary>
-    private static TMP_FontAsset Create(FontFiles.Face face, TMP_FontAsset original)
+    private static TMP_FontAsset? Create(FontFiles.Face face, TMP_FontAsset original)
     {
         var shader = original.material != null ? original.material.shader : null;
         // One asset per file and shader pair, so two game fonts sharing a shader share one
