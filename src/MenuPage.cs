@@ -29,11 +29,11 @@ internal static class MenuPage
             .Number("Размер кириллицы в заголовках", 0.5f, 2f, 0.05f,
                 () => CyrillicFontsMod.HeadingScaleEntry.Value,
                 v => Set(CyrillicFontsMod.HeadingScaleEntry, v),
-                Percent, 1f)
+                Percent, CyrillicFontsMod.HeadingScaleEntry.DefaultValue)
             .Number("Размер кириллицы в тексте", 0.5f, 2f, 0.05f,
                 () => CyrillicFontsMod.TextScaleEntry.Value,
                 v => Set(CyrillicFontsMod.TextScaleEntry, v),
-                Percent, 1f)
+                Percent, CyrillicFontsMod.TextScaleEntry.DefaultValue)
             .Note("Гибрид — латинские по форме буквы от Irish Grover, остальные рисованные.\n" +
                   "Классика — вся кириллица собрана из букв Irish Grover. " +
                   "Рисованный — весь алфавит рисованный.");
